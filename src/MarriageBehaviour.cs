@@ -67,11 +67,10 @@ namespace AIMarriage
                 // For each hero in the male list, attempt to find a female match.
                 foreach (Hero maleHero in maleHeroes)
                 {
-                    // Just a straight chance, between 0 and 100.
-                    int marriageChance = MBRandom.Random.Next(0, 100 + 1);
-                    // The roll is 0 to 100 inclusive, 101 values. A setting of 10 matches rolls 0
-                    // to 10, which is 11 of 101, about 10.9%. A setting of 0 still matches a roll
-                    // of 0.
+                    // Just a straight chance, between 1 and 100.
+                    int marriageChance = MBRandom.Random.Next(1, 100 + 1);
+                    // The roll is 1 to 100 inclusive, 100 values. A setting of 10 matches rolls 1
+                    // to 10, 10 in 100. A setting of 0 never matches, and 100 always does.
                     if (marriageChance <= settings.WeeklyMarriageChanceMajor)
                     {
                         // Found a match, so marry them.
@@ -114,8 +113,8 @@ namespace AIMarriage
 
             foreach (Hero maleHero in maleHeroes)
             {
-                // Just a straight chance, between 0 and 100.
-                int marriageChance = MBRandom.Random.Next(0, 100 + 1);
+                // Just a straight chance, between 1 and 100.
+                int marriageChance = MBRandom.Random.Next(1, 100 + 1);
                 // The roll works as in the major pass but uses the minor chance setting.
                 if (marriageChance <= settings.WeeklyMarriageChanceMinor)
                 {
