@@ -87,8 +87,13 @@ namespace AIMarriage
                             if (settings.AllowSpouseCreationMajor && maleHero.Age > settings.MinimumSpouseCreationAge)
                             {
                                 // When the search fails, femaleHero is always null, so
-                                // CreateSpouse falls back to a culture-based template.
-                                Marry(maleHero, CreateSpouse(maleHero, femaleHero, settings));
+                                // CreateSpouse falls back to a culture-based template, and
+                                // without one he stays unmarried.
+                                Hero createdSpouse = CreateSpouse(maleHero, femaleHero, settings);
+                                if (createdSpouse != null)
+                                {
+                                    Marry(maleHero, createdSpouse);
+                                }
                             }
                         }
                     }
@@ -130,8 +135,12 @@ namespace AIMarriage
                         if (settings.AllowSpouseCreationMinor && maleHero.Age > settings.MinimumSpouseCreationAge)
                         {
                             // femaleHero is null here, so the template comes from the man's
-                            // culture.
-                            Marry(maleHero, CreateSpouse(maleHero, femaleHero, settings));
+                            // culture, and without one he stays unmarried.
+                            Hero createdSpouse = CreateSpouse(maleHero, femaleHero, settings);
+                            if (createdSpouse != null)
+                            {
+                                Marry(maleHero, createdSpouse);
+                            }
                         }
                     }
                 }
@@ -179,7 +188,7 @@ namespace AIMarriage
 
         /// <summary>
         /// Copies a template character, places the new hero in the man's clan, and gives her a
-        /// random age within the female limits.
+        /// random age within the female limits. Returns null when no template can be found.
         /// </summary>
         private Hero CreateSpouse(Hero maleHero, Hero femaleHero, MarriageSettings settings)
         {
@@ -189,6 +198,10 @@ namespace AIMarriage
             {
                 // If no female hero of that culture qualifies, the template can come back null.
                 femaleHero = GetValidTemplateHero(maleHero.Culture);
+                if (femaleHero == null)
+                {
+                    return null;
+                }
             }
 
             // The copy is made so that the template hero's own character object is left untouched.

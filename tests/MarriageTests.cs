@@ -223,6 +223,8 @@ namespace AIMarriage.Tests
             Hero married = AddHero("Married", false, bandits, 40);
             married.Spouse = template;
             Hero atMinimum = AddHero("At minimum", false, bandits, 35);
+            // No woman of his culture can be the template, so he stays single and the tick goes on.
+            Hero stranger = new Hero("Stranger", new CharacterObject(false, new CultureObject(), Occupation.Lord)) { Clan = bandits, Age = 40, IsMinorFactionHero = true };
             Hero outlaw = AddHero("Outlaw", false, new Clan("Outlaws", null), 36);
 
             settings.AllowSpouseCreationMinor = false;
@@ -237,6 +239,7 @@ namespace AIMarriage.Tests
             Assert.True(lord.Spouse.IsNoble);
             Assert.NotNull(outlaw.Spouse);
             Assert.Null(atMinimum.Spouse);
+            Assert.Null(stranger.Spouse);
             Assert.Equal(2, Hero.All.Count(hero => hero.Name.StartsWith("Created")));
             Assert.Same(template, married.Spouse);
         }
