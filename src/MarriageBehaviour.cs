@@ -60,10 +60,6 @@ namespace AIMarriage
                 // paired together.
                 List<Hero> femaleHeroes = new List<Hero>(kingdom.Heroes.Where(hero => hero.IsFemale && IsSuitableForMarriage(marriageModel, hero, settings)));
 
-                // This is the same list instance, not a copy, so removals inside
-                // FoundMarriagePartner shrink femaleHeroes too.
-                List<Hero> femaleHeroesNew = femaleHeroes;
-
                 // For each hero in the male list, attempt to find a female match.
                 foreach (Hero maleHero in maleHeroes)
                 {
@@ -74,7 +70,7 @@ namespace AIMarriage
                     if (marriageChance <= settings.WeeklyMarriageChanceMajor)
                     {
                         // Found a match, so marry them.
-                        if (FoundMarriagePartner(marriageModel, maleHero, femaleHeroesNew, out Hero femaleHero, settings))
+                        if (FoundMarriagePartner(marriageModel, maleHero, femaleHeroes, out Hero femaleHero, settings))
                         {
                             // A paired woman has already been taken out of the shared list, so she
                             // cannot be picked again this tick.
@@ -113,9 +109,6 @@ namespace AIMarriage
             // filter.
             List<Hero> femaleHeroes = new List<Hero>(Hero.All.Where(hero => hero.IsMinorFactionHero && hero.IsFemale && IsSuitableForMarriage(marriageModel, hero, settings)));
 
-            // This is an alias of femaleHeroes, not a copy.
-            List<Hero> femaleHeroesNew = femaleHeroes;
-
             foreach (Hero maleHero in maleHeroes)
             {
                 // Just a straight chance, between 1 and 100.
@@ -124,7 +117,7 @@ namespace AIMarriage
                 if (marriageChance <= settings.WeeklyMarriageChanceMinor)
                 {
                     // Found a match, so marry them.
-                    if (FoundMarriagePartner(marriageModel, maleHero, femaleHeroesNew, out Hero femaleHero, settings))
+                    if (FoundMarriagePartner(marriageModel, maleHero, femaleHeroes, out Hero femaleHero, settings))
                     {
                         Marry(maleHero, femaleHero);
                         femaleHeroes.Remove(femaleHero);
